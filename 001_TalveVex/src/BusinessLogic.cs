@@ -21,7 +21,13 @@ namespace TalveVex
         /// so they stay until ClearCache or the process ends.
         /// </summary>
         public static System.Runtime.Caching.ObjectCache scriptcache = System.Runtime.Caching.MemoryCache.Default;
-        private const string URL = "https://app.calendar-sync.example/apioutlook/";
+        /// <summary>
+        /// The back end's address, from the ServerUrl setting.
+        /// </summary>
+        private static string URL
+        {
+            get { return AppointmentReminder.Default.ServerUrl; }
+        }
         public const string Version = "1.1.72";
 
         /// <summary>
