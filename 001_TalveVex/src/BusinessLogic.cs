@@ -587,15 +587,14 @@ namespace TalveVex
         public string GetReplyResponse(string msg)
         {
             // Classifies a client SMS reply by keyword. A reply with "1" or "yes" counts as a
-            // confirmation unless it also has both "9" and "no", because of the || inside the
-            // negated group. For example, "yes no" is still [CONFIRMED], since it has no "9". A
-            // reply with none of these words is tagged [SMSREPLY]. The checks are substring
+            // confirmation unless it also has "9" or "no"; a reply with words of both kinds, such
+            // as "yes no", or with none of them is tagged [SMSREPLY]. The checks are substring
             // matches, so "know" also counts as "no" and "10" counts as "1".
-            if(((msg.ToLower().Contains("1") || msg.ToLower().Contains("yes")) && ((!msg.ToLower().Contains("9") || !msg.ToLower().Contains("no")))))
+            if(((msg.ToLower().Contains("1") || msg.ToLower().Contains("yes")) && (!(msg.ToLower().Contains("9") || msg.ToLower().Contains("no")))))
             {
                 return "[CONFIRMED] ";
             }
-            else if (((msg.ToLower().Contains("9") || msg.ToLower().Contains("no")) && ((!msg.ToLower().Contains("1") || !msg.ToLower().Contains("yes")))))
+            else if (((msg.ToLower().Contains("9") || msg.ToLower().Contains("no")) && (!(msg.ToLower().Contains("1") || msg.ToLower().Contains("yes")))))
             {
                 return "[RESCHEDULE] ";
             }
@@ -914,8 +913,8 @@ namespace TalveVex
         }
 
         /// <summary>
-        /// The start goes out with the default culture ToString, not the en-NZ layout the insert
-        /// calls use, so the format depends on the machine locale.
+        /// The start goes out in the en-NZ layout that the insert calls use, so the back end can
+        /// match the occurrence.
         /// </summary>
         public void DeleteRecurringSingleOccurence(string EntryID, DateTime dateTime)
         {
@@ -927,7 +926,7 @@ namespace TalveVex
                 postData.Append("username=" + FormEncode(AppointmentReminder.Default.UserName));
                 postData.Append("&password=" + FormEncode(AppointmentReminder.Default.Password));
                 postData.Append("&customerref=" + FormEncode(EntryID));
-                postData.Append("&start=" + FormEncode(dateTime.ToString()));
+                postData.Append("&start=" + FormEncode(dateTime.ToString(CultureInfo.CreateSpecificCulture("en-NZ"))));
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(URL + "DeleteSingleOccurence");
                 webRequest.Method = "POST";
                 webRequest.ContentType = "application/x-www-form-urlencoded";
