@@ -75,15 +75,22 @@ namespace Backend.Tests
                     return;
                 }
                 System.Windows.Forms.Application.Idle -= onIdle;
-                ComboBox Combo(string name) => (ComboBox)options.Controls.Find(name, true).Single();
-                foreach (var name in new[] { "ddlScript", "ddlSchedule", "ddlWhen" })
+                try
                 {
-                    var combo = Combo(name);
-                    shown.Add(combo.Items.Count + ":" + ((KeyValuePair<string, string>)combo.SelectedItem).Value);
-                    combo.SelectedIndex = 0;
+                    foreach (var name in new[] { "ddlScript", "ddlSchedule", "ddlWhen" })
+                    {
+                        var combo = (ComboBox)options.Controls.Find(name, true).Single();
+                        shown.Add(combo.Items.Count + ":" + ((KeyValuePair<string, string>)combo.SelectedItem).Value);
+                        combo.SelectedIndex = 0;
+                    }
+                    ((CheckBox)options.Controls.Find("chkEmail", true).Single()).Checked = true;
+                    ((Button)options.Controls.Find("buttonSave", true).Single()).PerformClick();
                 }
-                ((CheckBox)options.Controls.Find("chkEmail", true).Single()).Checked = true;
-                ((Button)options.Controls.Find("buttonSave", true).Single()).PerformClick();
+                finally
+                {
+                    // Never leave the dialog open, even when a step above fails.
+                    options.Close();
+                }
             };
             System.Windows.Forms.Application.Idle += onIdle;
 
