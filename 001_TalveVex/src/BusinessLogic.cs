@@ -144,6 +144,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 Log.LogEntry("Get Business Details:" + response);
                 AppointmentReminder.Default.CountryCode = response;
                 AppointmentReminder.Default.Active = true;
@@ -174,6 +175,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 Log.LogEntry("CheckUserNameAndPasword Response:" + response);
                 return response;
             }
@@ -200,6 +202,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 //Parse Json
                 JArray o = JsonConvert.DeserializeObject<JArray>(response);
                 List<Schedule> schedules = new List<Schedule>();
@@ -238,6 +241,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 //Parse Json
                 JArray o = JsonConvert.DeserializeObject<JArray>(response);
                 List<SendTime> schedules = new List<SendTime>();
@@ -274,6 +278,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 //Parse Json
                 JArray o = JsonConvert.DeserializeObject<JArray>(response);
                 List<Script> scripts = new List<Script>();
@@ -367,6 +372,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 //Parse Json
                 JArray o = JsonConvert.DeserializeObject<JArray>(response);
                 Log.LogEntry("Scripts:" + response);
@@ -439,6 +445,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 if (!String.IsNullOrEmpty(response))
                 {
                     Log.LogEntry("Insert Appointment Response: " + response);
@@ -509,6 +516,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 if (!String.IsNullOrEmpty(response))
                 {
                     Log.LogEntry("Update Appointment Response: " + response);
@@ -566,6 +574,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 if (!String.IsNullOrEmpty(response))
                 {
                     Log.LogEntry("Check Appointment Response: " + response);
@@ -631,6 +640,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 if (!String.IsNullOrEmpty(response))
                 {
                     Log.LogEntry("Delete Appointment Response: " + response);
@@ -666,6 +676,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 Log.LogEntry("Schedules Response: " + response);
                 return response;
 
@@ -704,6 +715,7 @@ namespace TalveVex
                     streamWriter.Close();
                     WebResponse webResponse = webRequest.GetResponse();
                     string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                    webResponse.Close();
                     Log.LogEntry("SMS Replies:" + response);
                     // The last-update mark is saved only after a successful response, so a failed
                     // poll leaves the previous mark in place for the next try.
@@ -746,6 +758,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 if (!String.IsNullOrEmpty(response))
                 {
                     Log.LogEntry("Update Status Response: " + response);
@@ -807,6 +820,7 @@ namespace TalveVex
             streamWriter.Close();
             WebResponse webResponse = webRequest.GetResponse();
             string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+            webResponse.Close();
             if (!String.IsNullOrEmpty(response))
             {
                 Log.LogEntry("Insert Recurring Appointments Response: " + response);
@@ -859,6 +873,7 @@ namespace TalveVex
             streamWriter.Close();
             WebResponse webResponse = webRequest.GetResponse();
             string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+            webResponse.Close();
             if (!String.IsNullOrEmpty(response))
             {
                 Log.LogEntry("Response: " + response);
@@ -894,6 +909,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 if (!String.IsNullOrEmpty(response))
                 {
                     Log.LogEntry("Delete Appointment Response:: " + response);
@@ -935,6 +951,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 if (!String.IsNullOrEmpty(response))
                 {
                     Log.LogEntry("Delete Single Occurence Appointment Response:: " + response);
@@ -970,6 +987,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 Log.LogEntry("Send Time Response: " + response);
                 return response;
             }
@@ -1008,6 +1026,7 @@ namespace TalveVex
                 streamWriter.Close();
                 WebResponse webResponse = webRequest.GetResponse();
                 string response = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                webResponse.Close();
                 if (!String.IsNullOrEmpty(response))
                 {
                     Log.LogEntry("Check Appointment Response: " + response);

@@ -119,9 +119,6 @@ namespace BackEnd
             }
             var body = Encoding.UTF8.GetBytes(answer);
             context.Response.StatusCode = status;
-            // Chunked even when empty: Mono's client keeps the connection of an empty answer
-            // with a Content-Length until the response is closed, which BusinessLogic never does.
-            context.Response.SendChunked = true;
             context.Response.ContentType = "text/plain; charset=utf-8";
             context.Response.OutputStream.Write(body, 0, body.Length);
             context.Response.Close();

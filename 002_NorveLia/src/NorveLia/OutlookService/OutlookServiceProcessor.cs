@@ -24,16 +24,20 @@ namespace NorveLia.OutlookService
         {
             var calendars = new Dictionary<string, string>();
 
-            var defaultSingleCalendar = OutlookApps.Session.GetDefaultFolder(OlDefaultFolders.olFolderCalendar) as Microsoft.Office.Interop.Outlook.Folder;
+            var session = OutlookApps.Session;
+            var defaultSingleCalendar = session.GetDefaultFolder(OlDefaultFolders.olFolderCalendar) as Microsoft.Office.Interop.Outlook.Folder;
             calendars.Add(defaultSingleCalendar.EntryID, defaultSingleCalendar.Name);
-            foreach (Folder folder in defaultSingleCalendar.Folders)
+            var folders = defaultSingleCalendar.Folders;
+            foreach (Folder folder in folders)
             {
                 calendars.Add(folder.EntryID,folder.Name);
                 // Each subfolder is released as soon as its ID and name are copied.
                 Marshal.ReleaseComObject(folder);
             }
 
+            Marshal.ReleaseComObject(folders);
             Marshal.ReleaseComObject(defaultSingleCalendar);
+            Marshal.ReleaseComObject(session);
 
 
             return calendars;
