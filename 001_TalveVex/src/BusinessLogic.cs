@@ -20,7 +20,7 @@ namespace TalveVex
         /// Process-wide cache shared by all three lookup lists; entries are stored with no expiry,
         /// so they stay until ClearCache or the process ends.
         /// </summary>
-        public static System.Runtime.Caching.ObjectCache scriptcache = System.Runtime.Caching.MemoryCache.Default;
+        public static ObjectCache scriptcache = MemoryCache.Default;
         /// <summary>
         /// The back end's address, from the ServerUrl setting.
         /// </summary>
@@ -244,16 +244,16 @@ namespace TalveVex
                 webResponse.Close();
                 //Parse Json
                 JArray o = JsonConvert.DeserializeObject<JArray>(response);
-                List<SendTime> schedules = new List<SendTime>();
+                List<SendTime> sendTimes = new List<SendTime>();
                 foreach (JToken item in o)
                 {
                     SendTime s = new SendTime();
                     s.name = item["name"].ToString();
                     s.minutes = item["minutes"].ToString();
-                    schedules.Add(s);
+                    sendTimes.Add(s);
                 }
                 // The minutes value is kept as the raw string from the server, not parsed.
-                scriptcache["sendtimes"] = schedules;
+                scriptcache["sendtimes"] = sendTimes;
                 Log.LogEntry("Scripts:" + response);
 
             }

@@ -10,10 +10,10 @@ namespace TalveVex {
         /// </summary>
         public static void LogEntry(string Message) {
             try {
-                if (global::TalveVex.AppointmentReminder.Default.Debug) {
+                if (AppointmentReminder.Default.Debug) {
                     Instance.Trace(Message);
                 }
-            } catch (global::System.Exception) {
+            } catch (System.Exception) {
                 //Ignore
             }
         }
