@@ -72,34 +72,34 @@ namespace NorveLia.Win32Forms
         {
             var logic = new BusinessLogic();
 
-            var scriptsKvps = JsonConvert.DeserializeObject<JArray>(logic.GetScripts());
-            var dict = new Dictionary<string, string>();
+            var scriptsJson = JsonConvert.DeserializeObject<JArray>(logic.GetScripts());
+            var scripts = new Dictionary<string, string>();
 
-            foreach (var scriptsKvp in scriptsKvps)
+            foreach (var script in scriptsJson)
             {
-                dict.Add(scriptsKvp["PK_ScriptID"].ToString(), scriptsKvp["Name"].ToString());
+                scripts.Add(script["PK_ScriptID"].ToString(), script["Name"].ToString());
             }
-            ddlScript.DataSource = new BindingSource(dict, (string)null);
+            ddlScript.DataSource = new BindingSource(scripts, null);
             ddlScript.DisplayMember = "Value";
             ddlScript.ValueMember = "Key";
 
-            var scheduleKvps = JsonConvert.DeserializeObject<JArray>(logic.GetSchedules());
-            var dict2 = new Dictionary<string, string>();
-            foreach (var scheduleKvp in scheduleKvps)
+            var schedulesJson = JsonConvert.DeserializeObject<JArray>(logic.GetSchedules());
+            var schedules = new Dictionary<string, string>();
+            foreach (var schedule in schedulesJson)
             {
-                dict2.Add(scheduleKvp["PK_ScheduleID"].ToString(), scheduleKvp["Description"].ToString());
+                schedules.Add(schedule["PK_ScheduleID"].ToString(), schedule["Description"].ToString());
             }
-            ddlSchedule.DataSource = new BindingSource(dict2, (string)null);
+            ddlSchedule.DataSource = new BindingSource(schedules, null);
             ddlSchedule.DisplayMember = "Value";
             ddlSchedule.ValueMember = "Key";
 
-            var whenKvps = JsonConvert.DeserializeObject<JArray>(logic.GetSendTimes());
-            var dict3 = new Dictionary<string, string>();
-            foreach (var whenKvp in whenKvps)
+            var sendTimesJson = JsonConvert.DeserializeObject<JArray>(logic.GetSendTimes());
+            var sendTimes = new Dictionary<string, string>();
+            foreach (var sendTime in sendTimesJson)
             {
-                dict3.Add(whenKvp["minutes"].ToString(), whenKvp["name"].ToString());
+                sendTimes.Add(sendTime["minutes"].ToString(), sendTime["name"].ToString());
             }
-            ddlWhen.DataSource = new BindingSource(dict3, (string)null);
+            ddlWhen.DataSource = new BindingSource(sendTimes, null);
             ddlWhen.DisplayMember = "Value";
             // This needs at least two send times. It is the fallback choice when the stored
             // DefaultTime matches no key.
