@@ -10,10 +10,6 @@ namespace NorveLia
     /// </summary>
     public class AppointmentToProcess
     {
-        public AppointmentToProcess()
-        {
-        }
-
         /// <summary>
         /// This is the add-in's own Appointment type, kept apart from the Outlook item below;
         /// nothing here keeps the two in step.

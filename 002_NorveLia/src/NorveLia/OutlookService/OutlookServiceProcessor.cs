@@ -10,10 +10,10 @@ namespace NorveLia.OutlookService
         /// The Outlook application is taken from the running add-in module when this object is
         /// constructed.
         /// </summary>
-        private Microsoft.Office.Interop.Outlook._Application OutlookApps;
+        private _Application outlookApp;
         public OutlookServiceProcessor()
         {
-            OutlookApps = AddinModule.CurrentInstance.OutlookApp;
+            outlookApp = AddinModule.CurrentInstance.OutlookApp;
         }
 
         /// <summary>
@@ -24,10 +24,10 @@ namespace NorveLia.OutlookService
         {
             var calendars = new Dictionary<string, string>();
 
-            var session = OutlookApps.Session;
-            var defaultSingleCalendar = session.GetDefaultFolder(OlDefaultFolders.olFolderCalendar) as Microsoft.Office.Interop.Outlook.Folder;
-            calendars.Add(defaultSingleCalendar.EntryID, defaultSingleCalendar.Name);
-            var folders = defaultSingleCalendar.Folders;
+            var session = outlookApp.Session;
+            var defaultCalendar = session.GetDefaultFolder(OlDefaultFolders.olFolderCalendar) as Folder;
+            calendars.Add(defaultCalendar.EntryID, defaultCalendar.Name);
+            var folders = defaultCalendar.Folders;
             foreach (Folder folder in folders)
             {
                 calendars.Add(folder.EntryID,folder.Name);
@@ -36,7 +36,7 @@ namespace NorveLia.OutlookService
             }
 
             Marshal.ReleaseComObject(folders);
-            Marshal.ReleaseComObject(defaultSingleCalendar);
+            Marshal.ReleaseComObject(defaultCalendar);
             Marshal.ReleaseComObject(session);
 
 
